@@ -583,8 +583,6 @@ $@"<!DOCTYPE html>
 					return;
 				}
 
-				if (isInitialized) return;
-	
 				switch (step)
 				{
 					case 0: 
