@@ -50,10 +50,11 @@ public static class Config
         Dictionary<string, string> section = null;
         foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()))
         {
+            int eq = line.IndexOf('=');
             if (line.StartsWith("[") && line.EndsWith("]"))
                 section = GetSection(line.Substring(1, line.Length - 2));
-            else if (section != null && line.Contains("="))
-                section[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
+            else if (section != null && eq >= 0)
+                section[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
         }
     }
 

@@ -19,9 +19,10 @@ public static class Log
             try
             {
                 string folder = PROCKI.exePath(logSubFolder);
+                DateTime now = DateTime.Now;
                 Directory.CreateDirectory(folder);
-                File.AppendAllText(Path.Combine(folder, DateTime.Now.ToString("yyyy-MM-dd") + ".log"),
-                    DateTime.Now.ToString("HH:mm:ss.fff") + "\t" + text + Environment.NewLine);
+                File.AppendAllText(Path.Combine(folder, now.ToString("yyyy-MM-dd") + ".log"),
+                    now.ToString("HH:mm:ss.fff") + "\t" + text + Environment.NewLine);
             }
             catch (Exception) { }
         }
