@@ -230,6 +230,10 @@ public class ViewerTests
 			Point start = form.Location;
 			Send(form, WM_DELTA_MOVE, (IntPtr)((-5 << 16) | (-7 & 0xFFFF)));
 			Assert.True(Wait(() => form.Location == new Point(start.X - 7, start.Y - 5)));
+			start = form.Location;
+			Send(form, WM_DELTA_MOVE, (IntPtr)((-5 << 16) | (-7 & 0xFFFF)));
+			Send(form, WM_DELTA_MOVE, (IntPtr)((2 << 16) | 3));
+			Assert.True(Wait(() => form.Location == new Point(start.X - 4, start.Y - 3)));
 			Send(form, WM_CLOSEAPP, IntPtr.Zero);
 			Assert.True(Wait(() => form.IsDisposed));
 		});

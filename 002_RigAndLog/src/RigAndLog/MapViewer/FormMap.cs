@@ -283,8 +283,8 @@ namespace RigAndLog.MapViewer
 
 				case WM_DELTA_MOVE:
 					int packed = m.LParam.ToInt32();
-					moveDX = unchecked((short)(packed & 0xFFFF));
-					moveDY = unchecked((short)((packed >> 16) & 0xFFFF));
+					moveDX += unchecked((short)(packed & 0xFFFF));
+					moveDY += unchecked((short)((packed >> 16) & 0xFFFF));
 					movePending = true;
 					BeginInvoke(new Action(ProcessPendingMove));
 					break;
@@ -310,6 +310,7 @@ namespace RigAndLog.MapViewer
 			// faktyczne przesunięcie okna WinForms
 			this.Left += moveDX;
 			this.Top += moveDY;
+			moveDX = moveDY = 0;
 
 			if (isWine)
 			{
