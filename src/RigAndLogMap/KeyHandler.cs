@@ -19,7 +19,7 @@ public class KeyHandler : IKeyboardHandler
 						   bool isSystemKey)
 	{
 
-		if (type == KeyType.RawKeyDown && windowsKeyCode == 0x74) // VK_F5
+		if (type == KeyType.RawKeyDown && windowsKeyCode == (int)Keys.F5)
 		{
 			control.Reload();
 			return true;

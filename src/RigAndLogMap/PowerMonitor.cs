@@ -3,8 +3,7 @@
 /// </summary>
 public class PowerMonitor : System.IDisposable
 {
-    public event System.EventHandler<PowerModesEX> PowerStatusChanged
-        ;
+    public event System.EventHandler<PowerModesEX> PowerStatusChanged;
     public volatile PowerModesEX PowerMode = PowerModesEX.Unknown;
 
     public PowerMonitor()

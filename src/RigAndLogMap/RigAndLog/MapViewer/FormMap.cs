@@ -293,7 +293,7 @@ namespace RigAndLog.MapViewer
 			base.WndProc(ref m);
 
 			// Zabezpieczenie na WM_MOVE / WM_SIZE
-			if (m.Msg == 0x3 || m.Msg == 0x5)
+			if (m.Msg == 0x3 || m.Msg == WM_SIZE)
 			{
 				BeginInvoke((MethodInvoker)(() =>
 				{
