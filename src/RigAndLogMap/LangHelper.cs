@@ -16,8 +16,8 @@ public class LangHelper
     /// </summary>
     public void CollectDefaultLangValues(Control parent)
     {
-        // The generated name is not used, so unnamed controls all share the empty key.
-        if (string.IsNullOrEmpty(parent.Name)) { string text = "noname" + getidx.ToString(); getidx++; }
+        // Unnamed controls all share the empty key.
+        if (string.IsNullOrEmpty(parent.Name)) getidx++;
         langDict[parent.Name] = parent.Text;
         foreach (Control ctr in parent.Controls)
         {
