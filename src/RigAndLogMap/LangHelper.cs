@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 public class LangHelper
 {
-    int getidx = 0;
     public Dictionary<string, string> langDict = new Dictionary<string, string>();
 
     /// <summary>
@@ -17,7 +16,6 @@ public class LangHelper
     public void CollectDefaultLangValues(Control parent)
     {
         // Unnamed controls all share the empty key.
-        if (string.IsNullOrEmpty(parent.Name)) getidx++;
         langDict[parent.Name] = parent.Text;
         foreach (Control ctr in parent.Controls)
         {
